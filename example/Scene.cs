@@ -13,7 +13,7 @@ using UnityEngine.UI;
 public class Scene
 {
     public Hardware hardware;
-    InputBoxModifier inputBox;
+    public InputBoxModifier inputBox;
 
     public Scene(int hardwarePort, int listenPort)
     {

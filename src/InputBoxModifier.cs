@@ -29,6 +29,7 @@ public class InputBoxModifier : MonoBehaviour
         OkButton.onClick.AddListener(() => {
             _userInputText = inputFieldText.text;
             gameObject.SetActive(false);
+            _formIsOnScreen = false;
             // Both the flag and the null check guard the call. A delegate registered as null sets
             // the flag but is still skipped.
             if (_mustCallCallbackOK)
@@ -42,6 +43,7 @@ public class InputBoxModifier : MonoBehaviour
 
         CancelButton.onClick.AddListener(() => {
             gameObject.SetActive(false);
+            _formIsOnScreen = false;
             if (_mustCallCallbackCancel)
             {
                 if (_CancelBtnCallback != null)

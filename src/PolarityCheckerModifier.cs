@@ -45,6 +45,7 @@ public class PolarityCheckerModifier : MonoBehaviour
             else {
                 // Stopping skips the confirmation and tells the hardware at once.
                 isTestEnabled = false;
+                startMeasurementButton.gameObject.GetComponentInChildren<Text>().text = JsonController.GetText(TextID.start_measurement, "Start measurement");
                 sendPolarityStatusToHW(isTestEnabled);
             }
         });

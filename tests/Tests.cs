@@ -135,6 +135,7 @@ public class Tests
         shown = scene.Run("click startMeasurementButton");
         Assert.Contains("polarityCheckerText: \"\"", shown);
         Assert.Contains("signalQualityInput: \"\"", shown);
+        Assert.Contains("startMeasurementButton: \"Start measurement\"", shown);
         Assert.Equal(new[] { "0F 01", "0F 00" }, scene.hardware.received);
     }
 
@@ -148,6 +149,7 @@ public class Tests
         scene.Run("type inputFieldText hello");
         scene.Run("click OkButton");
         Assert.Contains("entered: hello", log.ToString());
+        Assert.False(scene.inputBox.isOnScreen());
 
         Assert.Contains("inputFieldText: \"\"", scene.Run("prompt Again?"));
         scene.Run("click CancelButton");
