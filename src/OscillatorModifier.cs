@@ -149,7 +149,6 @@ public class OscillatorModifier : MonoBehaviour
                 // 880 Hz.
                 float oscFrequency = (float)(220 * Math.Pow(2, Persister.instance.prevOscillatorFreqIdx));
                 Debug.Log("oscFreq = " + oscFrequency);
-                mustIgnoreToneSliderEvent = true;
 
                 // The slider uses three bands: 0..0.3 for 25..100 Hz, 0.3..0.6 for 100..1000 Hz
                 // and 0.6..1 for 1000..20000 Hz. This must stay the inverse of GetSliderHertz.
@@ -162,6 +161,8 @@ public class OscillatorModifier : MonoBehaviour
                 else {
                     Persister.instance.toneFreqSliderCurrent = oscFrequency.ScaleInRange(1000f, 20000f, 0.6f, 1f);
                 }
+                // Set only when UpdateToneSlider will move the slider, since an unchanged slider fires no event.
+                mustIgnoreToneSliderEvent = Persister.instance.toneFreqSliderCurrent != toneFreqSliderPrev;
             }
 
             if(prevOscillatorMode != Persister.instance.oscillatorMode) { //we set the current by hand bc this is the real oscillator status. The prevOscillatorMode is what the UI uses to make changes.
@@ -182,9 +183,9 @@ public class OscillatorModifier : MonoBehaviour
             if(Persister.instance.hardwareOutputLevel != currentOutputLevel) //only updates the output level text box if we get a hw update
             {
                 currentOutputLevel = Persister.instance.hardwareOutputLevel;
-                mustIgnoreOutputSliderEvent = true;
                 // Maps the hardware byte to dB: 255 gives 0 dB and 0 gives -48 dB.
                 float outputLevel = (1f - ((float)Persister.instance.hardwareOutputLevel / 0xFF)) * (float)(-48f);
+                mustIgnoreOutputSliderEvent = OutputLevelSlider.value != outputLevel;
                 OutputLevelSlider.value = outputLevel;
             }
         }

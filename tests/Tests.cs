@@ -75,6 +75,11 @@ public class Tests
         Assert.InRange(frame[1] * 256 + frame[2], 1499, 1501);
         Assert.Contains("FreqTextBox: \"1.50KHz\"", scene.Run("type FreqTextBox abc"));
         Assert.Equal(2, scene.hardware.received.Count);
+        // The hardware reports the frequency that was just typed: the next slide is still sent.
+        scene.Run("type FreqTextBox 440");
+        scene.Run("hw idx 1");
+        scene.Run("slide ToneFreqSlider 0.45");
+        Assert.Equal("04 02 25", scene.hardware.received.Last());
     }
 
     [Fact]
@@ -86,6 +91,8 @@ public class Tests
         scene.Run("type OutputLevelTextBox 5");
         Assert.Equal("0C FF", scene.hardware.received.Last());
         Assert.Contains("OutputLevelTextBox: \"0dB\"", scene.Run("type OutputLevelTextBox abc"));
+        scene.Run("slide OutputLevelSlider -12");
+        Assert.Equal("0C BF", scene.hardware.received.Last());
     }
 
     [Fact]
