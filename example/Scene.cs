@@ -97,7 +97,7 @@ public class Scene
                     throw new ArgumentException("unknown command: " + line);
             }
         }
-        catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
+        catch (Exception e)
         {
             output.AppendLine(e.Message);
         }
