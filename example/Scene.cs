@@ -45,7 +45,7 @@ public class Scene
     static Component create(Type type, string name, GameObject parent)
     {
         var go = new GameObject(name);
-        go.transform.SetParent(parent?.transform, false);
+        go.transform.SetParent(parent.transform, false);
         var component = go.AddComponent(type);
         foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
         {
