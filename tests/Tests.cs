@@ -161,6 +161,7 @@ public class Tests
         Assert.Contains("inputFieldText: \"\"", scene.Run("prompt Again?"));
         scene.Run("click CancelButton");
         Assert.Contains("cancelled", log.ToString());
+        Assert.False(scene.inputBox.isOnScreen());
         Assert.Single(log.ToString().Split("entered:").Skip(1));
     }
 }
