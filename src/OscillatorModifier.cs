@@ -184,7 +184,7 @@ public class OscillatorModifier : MonoBehaviour
             {
                 currentOutputLevel = Persister.instance.hardwareOutputLevel;
                 // Maps the hardware byte to dB: 255 gives 0 dB and 0 gives -48 dB.
-                float outputLevel = (1f - ((float)Persister.instance.hardwareOutputLevel / 0xFF)) * (float)(-48f);
+                float outputLevel = (1f - ((float)Persister.instance.hardwareOutputLevel / 0xFF)) * -48f;
                 mustIgnoreOutputSliderEvent = OutputLevelSlider.value != outputLevel;
                 OutputLevelSlider.value = outputLevel;
             }
@@ -301,7 +301,7 @@ public class OscillatorModifier : MonoBehaviour
     void sendOscStateToHW(byte state, bool muted) { //parameter as byte to avoid int conversion as send parameter
         byte[] data = new byte[2];
         data[0] = 11;
-        data[1] = Convert.ToByte(state);
+        data[1] = state;
         CommManager.sendDataToHardware(data);
     }
 
