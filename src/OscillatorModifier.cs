@@ -298,7 +298,7 @@ public class OscillatorModifier : MonoBehaviour
         CommManager.sendDataToHardware(data);
     }
 
-    void sendOscStateToHW(byte state, bool muted) { //parameter as byte to avoid int conversion as send parameter
+    void sendOscStateToHW(byte state, bool isOn) { //parameter as byte to avoid int conversion as send parameter
         byte[] data = new byte[2];
         data[0] = 11;
         data[1] = state;
